@@ -24,12 +24,10 @@ namespace io_systemCore {
         private double addTimeS = 0;
         public int cpuCount = 1;
         private double oldTimeS = 0;
-        private int timeMulti = 2;
+        private double timeMulti = 2;
 
         public void setTimeInterval(int timeInterval) {
-            // Throws on zero; intervals above 1000 ms give timeMulti 0, and the cap in
-            // getCpuIdleSimple then divides by zero.
-            timeMulti = 1000 / timeInterval;
+            timeMulti = 1000.0 / timeInterval;
         }
 
         private void getCpuCount() {
@@ -96,8 +94,8 @@ namespace io_systemCore {
                 idletime2 = 0;
             }
 
-            // Caps the delta at 1000/timeMulti ms, roughly one interval; with a 500 ms interval
-            // timeMulti is 2, so the cap is 500. Integer division applies.
+            // Caps the delta at 1000/timeMulti ms, one interval; with a 500 ms interval
+            // timeMulti is 2, so the cap is 500.
             if (idleTime > (1000 / timeMulti))
                 idleTime = 1000 / timeMulti;
 

@@ -44,6 +44,7 @@ public class ioCoreLinkTests {
         link.setTimeInterval(100);
         busy(300);
         Assert.Equal(100, link.getCpuIdleSimple());
+        Assert.InRange(new ioCoreLink(2000).getCpuIdleSimple(), double.Epsilon, 2000);
     }
 
     [Fact]
