@@ -54,6 +54,7 @@ namespace io_systemCore {
                         Console.WriteLine("ERROR IDLE " + i + " -> ");
                     }
                 }
+                process[i].Dispose();
             }
             idleTime = idleTime + timeAdd;
 
@@ -81,6 +82,7 @@ namespace io_systemCore {
                         Console.WriteLine("ERROR IDLE " + i + " -> ");
                     }
                 }
+                process[i].Dispose();
             }
             // Spreads the summed time across processors.
             idletime2 = idletime2 / cpuCount;
@@ -88,10 +90,9 @@ namespace io_systemCore {
             idleTime = idletime2 - oldTimeS;
 
             // A negative delta, as when processes exit, gives zero and resets the baseline to
-            // zero, so the next call measures from scratch.
+            // the new total, so the next call measures from there.
             if (idleTime < 0) {
                 idleTime = 0;
-                idletime2 = 0;
             }
 
             // Caps the delta at 1000/timeMulti ms, one interval; with a 500 ms interval

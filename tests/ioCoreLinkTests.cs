@@ -56,6 +56,6 @@ public class ioCoreLinkTests {
         child.Kill();
         child.WaitForExit();
         Assert.Equal(0, link.getCpuIdleSimple());
-        Assert.Equal(500, link.getCpuIdleSimple());
+        Assert.True(link.getCpuIdleSimple() < 500);
     }
 }
