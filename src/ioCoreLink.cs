@@ -31,8 +31,8 @@ namespace io_systemCore {
         }
 
         private void getCpuCount() {
-            string ccp = Environment.GetEnvironmentVariable("NUMBER_OF_PROCESSORS");
-            cpuCount = Convert.ToInt32(ccp);
+            string cpuCountText = Environment.GetEnvironmentVariable("NUMBER_OF_PROCESSORS");
+            cpuCount = Convert.ToInt32(cpuCountText);
             if (cpuCount < 1)
                 cpuCount = 1;
             // Counts above 8 fall back to 1, as do missing or non-positive values.
