@@ -72,12 +72,12 @@ namespace io_systemCore {
         // simple
         public double getCpuIdleSimple() {
             double idleTime = 0;
-            double idletime2 = 0;
+            double totalTime = 0;
             Process[] process = Process.GetProcesses();
             for (int i = 0; i < process.Length; i++) {
                 if (process[i].Id > 3) {
                     try {
-                        idletime2 += process[i].TotalProcessorTime.TotalMilliseconds;
+                        totalTime += process[i].TotalProcessorTime.TotalMilliseconds;
                     } catch {
                         Console.WriteLine("ERROR IDLE " + i + " -> ");
                     }
@@ -85,9 +85,9 @@ namespace io_systemCore {
                 process[i].Dispose();
             }
             // Spreads the summed time across processors.
-            idletime2 = idletime2 / cpuCount;
+            totalTime = totalTime / cpuCount;
 
-            idleTime = idletime2 - oldTimeS;
+            idleTime = totalTime - oldTimeS;
 
             // A negative delta, as when processes exit, gives zero and resets the baseline to
             // the new total, so the next call measures from there.
@@ -100,7 +100,7 @@ namespace io_systemCore {
             if (idleTime > (1000 / timeMulti))
                 idleTime = 1000 / timeMulti;
 
-            oldTimeS = idletime2;
+            oldTimeS = totalTime;
             return idleTime;
         }
     }
